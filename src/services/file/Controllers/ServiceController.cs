@@ -33,7 +33,7 @@ namespace services.mvc.file.Controllers
 		[System.Web.Http.Route("v1/Service/Upload/{id?}")]
 		[System.Web.Http.Route("api/Service/Upload/{id?}")]
 		[System.Web.Http.HttpPost()]
-		public IHttpActionResult Upload1(String id)
+		public IHttpActionResult Upload1(String id = null)
 		{
 			List<ErrorResult.Error> errors = new List<ErrorResult.Error>();
 			domain.files.FileResult result = new domain.files.FileResult();

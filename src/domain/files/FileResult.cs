@@ -1,0 +1,10 @@
+namespace domain.files
+{
+	public class FileResult
+	{
+		public string id;
+		public string nameFile;
+		public byte[] content;
+		public long length;
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data.Common;
+using System.IO;
+using System.Web;
+
+namespace global.helper
+{
+	public static class Utils
+	{
+		public static string PathData(string file)
+		{
+			return Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", file);
+		}
+
+		public static void WriteLogToFile(string message, string file)
+		{
+			File.AppendAllText(PathData(string.IsNullOrEmpty(file) ? "log.txt" : file), message + Environment.NewLine);
+		}
+
+		public static DbConnection OpenConnection(string name)
+		{
+			var settings = ConfigurationManager.ConnectionStrings[name];
+			var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+			connection.ConnectionString = settings.ConnectionString;
+			connection.Open();
+			return connection;
+		}
+
+		public static DbCommand CreateCommand(DbConnection connection, string text, IDictionary<string, object> parameters)
+		{
+			var command = connection.CreateCommand();
+			command.CommandText = text;
+			foreach (var item in parameters)
+			{
+				var parameter = command.CreateParameter();
+				parameter.ParameterName = "@" + item.Key;
+				parameter.Value = item.Value ?? DBNull.Value;
+				command.Parameters.Add(parameter);
+			}
+			return command;
+		}
+	}
+}
