@@ -20,30 +20,33 @@ namespace domain.files
 			}
 			if (!sinRespaldo)
 			{
-				Directory.CreateDirectory(Utils.PathData(Path.Combine("Backup", table)));
-				File.WriteAllBytes(BackupPath(result.id, table), content);
+				var path = BackupPath(result.id, table);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, content);
 			}
 			return result;
 		}
 
 		public static FileResult Download(string id, string connection, string table)
 		{
-			using (var cn = Utils.OpenConnection(connection))
-			using (var reader = Utils.CreateCommand(cn, "SELECT NOMBRE, CONTENIDO FROM " + table + " WHERE ID_ARCHIVO = @id", new Dictionary<string, object>() { { "id", id } }).ExecuteReader())
-			{
-				if (!reader.Read())
-					throw new FileNotFoundException(id);
-				var content = (byte[])reader["CONTENIDO"];
-				return new FileResult() { id = id, nameFile = reader.GetString(0), content = content, length = content.Length };
-			}
+			return Read(id, connection, table, false);
 		}
 
 		public static FileResult DownloadBackup(string id, string connection, string table)
 		{
-			var result = Download(id, connection, table);
-			result.content = File.ReadAllBytes(BackupPath(id, table));
-			result.length = result.content.Length;
-			return result;
+			return Read(id, connection, table, true);
+		}
+
+		static FileResult Read(string id, string connection, string table, bool respaldo)
+		{
+			using (var cn = Utils.OpenConnection(connection))
+			using (var reader = Utils.CreateCommand(cn, "SELECT NOMBRE" + (respaldo ? "" : ", CONTENIDO") + " FROM " + table + " WHERE ID_ARCHIVO = @id", new Dictionary<string, object>() { { "id", id } }).ExecuteReader())
+			{
+				if (!reader.Read())
+					throw new FileNotFoundException(id);
+				var content = respaldo ? File.ReadAllBytes(BackupPath(id, table)) : (byte[])reader["CONTENIDO"];
+				return new FileResult() { id = id, nameFile = reader.GetString(0), content = content, length = content.Length };
+			}
 		}
 
 		static string BackupPath(string id, string table)

@@ -19,12 +19,13 @@ namespace global.helper.Api
 			{
 				gzip.Write(bytes, 0, bytes.Length);
 			}
-			var content = new ByteArrayContent(output.ToArray());
+			var compressed = output.ToArray();
+			var content = new ByteArrayContent(compressed);
 			foreach (var header in response.Content.Headers)
 			{
 				content.Headers.TryAddWithoutValidation(header.Key, header.Value);
 			}
-			content.Headers.ContentLength = output.ToArray().Length;
+			content.Headers.ContentLength = compressed.Length;
 			content.Headers.ContentEncoding.Add("gzip");
 			response.Content = content;
 		}
