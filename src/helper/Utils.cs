@@ -14,6 +14,20 @@ namespace global.helper
 			return Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", file);
 		}
 
+		public static string PathData(string folder, string file)
+		{
+			var root = Path.GetFullPath(PathData(folder)) + Path.DirectorySeparatorChar;
+			var path = Path.GetFullPath(Path.Combine(root, file));
+			if (!path.StartsWith(root))
+				throw new FileNotFoundException(file);
+			return path;
+		}
+
+		public static string Quote(string name)
+		{
+			return "\"" + name.Replace("\"", "\"\"") + "\"";
+		}
+
 		public static void WriteLogToFile(string message, string file)
 		{
 			File.AppendAllText(PathData(string.IsNullOrEmpty(file) ? "log.txt" : file), message + Environment.NewLine);

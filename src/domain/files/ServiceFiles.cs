@@ -12,7 +12,7 @@ namespace domain.files
 			var result = new FileResult() { id = Guid.NewGuid().ToString(), nameFile = name, length = content.Length };
 			using (var cn = Utils.OpenConnection(connection))
 			{
-				Utils.CreateCommand(cn, "INSERT INTO " + table + " (ID_ARCHIVO, NOMBRE, CONTENIDO, TAMANIO, URL, USUARIO, CARPETA, IND_ESTADO, FEC_CREAC) VALUES (@id, @name, @content, @size, @url, @user, @folder, @state, @date)", new Dictionary<string, object>()
+				Utils.CreateCommand(cn, "INSERT INTO " + Utils.Quote(table) + " (ID_ARCHIVO, NOMBRE, CONTENIDO, TAMANIO, URL, USUARIO, CARPETA, IND_ESTADO, FEC_CREAC) VALUES (@id, @name, @content, @size, @url, @user, @folder, @state, @date)", new Dictionary<string, object>()
 				{
 					{ "id", result.id }, { "name", name }, { "content", content }, { "size", content.Length }, { "url", url },
 					{ "user", user }, { "folder", folder }, { "state", state }, { "date", DateTime.Now }
@@ -40,7 +40,7 @@ namespace domain.files
 		static FileResult Read(string id, string connection, string table, bool respaldo)
 		{
 			using (var cn = Utils.OpenConnection(connection))
-			using (var reader = Utils.CreateCommand(cn, "SELECT NOMBRE" + (respaldo ? "" : ", CONTENIDO") + " FROM " + table + " WHERE ID_ARCHIVO = @id", new Dictionary<string, object>() { { "id", id } }).ExecuteReader())
+			using (var reader = Utils.CreateCommand(cn, "SELECT NOMBRE" + (respaldo ? "" : ", CONTENIDO") + " FROM " + Utils.Quote(table) + " WHERE ID_ARCHIVO = @id", new Dictionary<string, object>() { { "id", id } }).ExecuteReader())
 			{
 				if (!reader.Read())
 					throw new FileNotFoundException(id);

@@ -23,7 +23,7 @@ namespace domain.files
 			var document = new Document(PageSize.GetRectangle(string.IsNullOrEmpty(papel) ? "A4" : papel));
 			PdfWriter.GetInstance(document, stream);
 			document.Open();
-			foreach (var line in File.ReadAllLines(Utils.PathData(Path.Combine("Formatos", formato + ".txt"))))
+			foreach (var line in File.ReadAllLines(Utils.PathData("Formatos", formato + ".txt")))
 			{
 				var list = campo.Matches(line).Cast<Match>().Select(x => data.TryGetValue(x.Groups[1].Value, out object value) ? value : null).OfType<List<Dictionary<string, object>>>().FirstOrDefault();
 				foreach (var row in list ?? new List<Dictionary<string, object>>() { null })

@@ -10,7 +10,7 @@ namespace domain.files
 		public static FileResult DownloadTemplate(string id, string fileName, string empresa)
 		{
 			using (var cn = Utils.OpenConnection("SRVSQL"))
-			using (var reader = Utils.CreateCommand(cn, "SELECT * FROM " + id + " WHERE C_EMPRESA = @C_EMPRESA", new Dictionary<string, object>() { { "C_EMPRESA", empresa } }).ExecuteReader())
+			using (var reader = Utils.CreateCommand(cn, "SELECT * FROM " + Utils.Quote(id) + " WHERE C_EMPRESA = @C_EMPRESA", new Dictionary<string, object>() { { "C_EMPRESA", empresa } }).ExecuteReader())
 			{
 				var stream = new MemoryStream();
 				stream.SaveAs(reader);

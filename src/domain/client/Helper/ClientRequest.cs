@@ -90,10 +90,10 @@ namespace domain.client.Helper
 				foreach (var item in petition.items.Where(x => x.action != null && x.action.name == "GetNextId"))
 				{
 					var columns = item.action.args.First(x => x.name == "columns").value.ToString().Split(',');
-					values[item.name] = global.helper.Utils.CreateCommand(cn, string.Format("SELECT COALESCE(MAX({0}), 0) + 1 FROM {1} WHERE {2}", item.name, table, string.Join(" AND ", columns.Select(x => x + " = @" + x))),
-						columns.ToDictionary(x => x, x => values[x])).ExecuteScalar();
+					values[item.name] = global.helper.Utils.CreateCommand(cn, string.Format("SELECT COALESCE(MAX({0}), 0) + 1 FROM {1} WHERE {2}", global.helper.Utils.Quote(item.name), global.helper.Utils.Quote(table), string.Join(" AND ", columns.Select((x, i) => global.helper.Utils.Quote(x) + " = @p" + i))),
+						Parameters(columns.Select(x => values[x]))).ExecuteScalar();
 				}
-				global.helper.Utils.CreateCommand(cn, string.Format("INSERT INTO {0} ({1}) VALUES (@{2})", table, string.Join(", ", values.Keys), string.Join(", @", values.Keys)), values).ExecuteNonQuery();
+				global.helper.Utils.CreateCommand(cn, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", global.helper.Utils.Quote(table), string.Join(", ", values.Keys.Select(global.helper.Utils.Quote)), string.Join(", ", values.Keys.Select((x, i) => "@p" + i))), Parameters(values.Values)).ExecuteNonQuery();
 			}
 		}
 
@@ -102,13 +102,18 @@ namespace domain.client.Helper
 			var cn = global.helper.Utils.OpenConnection(Connection(connectTo));
 			try
 			{
-				return global.helper.Utils.CreateCommand(cn, File.ReadAllText(global.helper.Utils.PathData(Path.Combine("Querys", query + ".sql"))), values).ExecuteReader(CommandBehavior.CloseConnection);
+				return global.helper.Utils.CreateCommand(cn, File.ReadAllText(global.helper.Utils.PathData("Querys", query + ".sql")), values).ExecuteReader(CommandBehavior.CloseConnection);
 			}
 			catch
 			{
 				cn.Dispose();
 				throw;
 			}
+		}
+
+		static Dictionary<string, object> Parameters(IEnumerable<object> values)
+		{
+			return values.Select((x, i) => new { x, i }).ToDictionary(x => "p" + x.i, x => x.x);
 		}
 
 		static string Connection(string connectTo)
