@@ -321,8 +321,7 @@ namespace services.mvc.file.Controllers
 			return result;
 		}
 
-		[System.Web.Http.HttpGet
-, System.Web.Http.HttpPost]
+		[System.Web.Http.HttpGet, System.Web.Http.HttpPost]
 		[System.Web.Http.Route("v1/Service/DownloadExcel/{id}")]
 		[System.Web.Http.Route("api/Service/DownloadExcel/{id}")]
 		public HttpResponseMessage DownloadExcel(String id)
@@ -356,7 +355,6 @@ namespace services.mvc.file.Controllers
 				var serializer = new DataContractJsonSerializer(typeof(DocumentoDynamicConfig));
 				var ms = new MemoryStream(Encoding.UTF8.GetBytes(dataResult));
 				var documentDynamicConfig = (DocumentoDynamicConfig)serializer.ReadObject(ms);
-				List<ErrorResult.Error> errors = new List<ErrorResult.Error>();
 				Dictionary<string, Object> dataQuerys = new Dictionary<string, object>();
 				foreach (var mQuery in documentDynamicConfig.querys) {
 					dataQuerys.Add(mQuery.name,new List<Dictionary<string,object>>());
@@ -407,7 +405,6 @@ namespace services.mvc.file.Controllers
 				var serializer = new DataContractJsonSerializer(typeof(DocumentoDynamicConfig));
 				var ms = new MemoryStream(Encoding.UTF8.GetBytes(dataResult));
 				var documentDynamicConfig = (DocumentoDynamicConfig)serializer.ReadObject(ms);
-				List<ErrorResult.Error> errors = new List<ErrorResult.Error>();
 				Dictionary<string, Object> dataQuerys = new Dictionary<string, object>();
 				foreach (var mQuery in documentDynamicConfig.querys)
 				{
