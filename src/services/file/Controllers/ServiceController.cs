@@ -149,7 +149,7 @@ namespace services.mvc.file.Controllers
 				var data = domain.files.ServiceFiles.Download(id, "SRVSQL_FILE", "W_ARCHIVO");
 				string file = data.nameFile;
 				string extension = Path.GetExtension(file);
-				bool OtherExtension = false;
+				bool inline = false;
 				result.Content = new ByteArrayContent(data.content);
 				ContentDispositionHeaderValue contentDisposition = null;
 				if (ContentDispositionHeaderValue.TryParse("inline; filename=" + file, out contentDisposition))
@@ -159,20 +159,17 @@ namespace services.mvc.file.Controllers
 
 				if (extension.ToUpper().Equals(".PDF")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/pdf");
-					OtherExtension = true;
+					inline = true;
 				}
 				if (extension.ToUpper().Equals(".JPG")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
-					OtherExtension = true;
+					inline = true;
 				}
 				if (extension.ToUpper().Equals(".PNG")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("image/png");
-					OtherExtension = true;
+					inline = true;
 				}
-				if (OtherExtension)
-				{
-				}
-				else
+				if (!inline)
 				{
 					result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment");
 					result.Content.Headers.ContentDisposition.FileName = data.nameFile;
@@ -214,7 +211,7 @@ namespace services.mvc.file.Controllers
 
 				string file = data.nameFile;
 				string extension = Path.GetExtension(file);
-				bool OtherExtension = false;
+				bool inline = false;
 				result.Content = new ByteArrayContent(data.content);
 				ContentDispositionHeaderValue contentDisposition = null;
 				if (ContentDispositionHeaderValue.TryParse("inline; filename=" + file, out contentDisposition))
@@ -224,20 +221,17 @@ namespace services.mvc.file.Controllers
 
 				if (extension.ToUpper().Equals(".PDF")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/pdf");
-					OtherExtension = true;
+					inline = true;
 				}
 				if (extension.ToUpper().Equals(".JPG")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
-					OtherExtension = true;
+					inline = true;
 				}
 				if (extension.ToUpper().Equals(".PNG")) {
 					result.Content.Headers.ContentType = new MediaTypeHeaderValue("image/png");
-					OtherExtension = true;
+					inline = true;
 				}
-				if (OtherExtension)
-				{
-				}
-				else
+				if (!inline)
 				{
 					result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment");
 					result.Content.Headers.ContentDisposition.FileName = data.nameFile;
